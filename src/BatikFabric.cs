@@ -52,14 +52,15 @@ namespace BatikVR
                     // Rotate so surface-space (+Z normal) lines up with the cloth's actual normal axis.
                     go.transform.localRotation = SurfaceLocalRotation();
                     // Inverse scale so strokes are never distorted by the cloth's scale.
-                    var parentScale = transform.lossyScale;
+                    // Taken along the rotated stroke axes, so each cancels the cloth axis it lies on.
+                    var parentScale = Quaternion.Inverse(go.transform.localRotation) * transform.lossyScale;
                     // A zero scale component falls back to 1 to avoid dividing by zero. Example:
-                    // cloth (1.2, 1, 0.6) gives (0.833, 1, 1.667), so the net world scale of
-                    // strokes is 1.
+                    // cloth (1.2, 1, 0.6) with the Y normal gives (0.833, 1.667, 1), so the net
+                    // world scale of strokes is 1.
                     go.transform.localScale = new Vector3(
-                        Mathf.Approximately(parentScale.x, 0f) ? 1f : 1f / parentScale.x,
-                        Mathf.Approximately(parentScale.y, 0f) ? 1f : 1f / parentScale.y,
-                        Mathf.Approximately(parentScale.z, 0f) ? 1f : 1f / parentScale.z);
+                        Mathf.Approximately(parentScale.x, 0f) ? 1f : 1f / Mathf.Abs(parentScale.x),
+                        Mathf.Approximately(parentScale.y, 0f) ? 1f : 1f / Mathf.Abs(parentScale.y),
+                        Mathf.Approximately(parentScale.z, 0f) ? 1f : 1f / Mathf.Abs(parentScale.z));
                     strokeParent = go.transform;
                 }
                 return strokeParent;
