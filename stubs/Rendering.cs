@@ -46,7 +46,6 @@ namespace UnityEngine
         public bool HasProperty(string name) => shader != null && System.Array.IndexOf(shader.properties, name) >= 0;
 
         public void SetColor(string name, Color value) => _values[name] = value;
-        public Color GetColor(string name) => Get(name, Color.white);
         public void SetTexture(string name, Texture value) => _values[name] = value;
         public Texture GetTexture(string name) => Get<Texture>(name, null);
         public void SetTextureScale(string name, Vector2 value) => _values[name + "_ST.scale"] = value;
@@ -78,17 +77,15 @@ namespace UnityEngine
 
         /// <summary>Rows bottom-up, left to right.</summary>
         public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
         public void Apply() { }
     }
 
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, name = texture.name };
+            new Sprite { texture = texture, name = texture.name };
     }
 
     public class Renderer : Component

@@ -1,5 +1,5 @@
-// Stand-in for the Unity UI, event system, UnityEvents, TextMesh Pro and the Input System's mouse:
-// the members the scripts call, in screen-space-overlay terms.
+// Stand-in for the Unity engine's UI, event system, UnityEvents, TextMesh Pro and the Input
+// System's mouse: the members the scripts call, in screen-space-overlay terms.
 using System;
 using System.Collections.Generic;
 using System.Linq;
