@@ -44,6 +44,8 @@ namespace BatikVR.Tests
 
             Tap(s, 500, 300);
             Assert.Equal(2, s.Drawing.Strokes[1].PointCount);
+            Tap(s, 1180, 470); // over the wax pot, off the cloth
+            Assert.Equal(2, s.Drawing.StrokeCount);
 
             Run(s, "click ClearButton");
             Tap(s, 640, 400);
@@ -174,7 +176,7 @@ namespace BatikVR.Tests
             Assert.True(DateTime.TryParse(design.createdDate, out _));
             Assert.Equal("Parang", design.motifId);
             Assert.Equal("Parang Rusak", design.patternReference);
-            Assert.Equal(1f, design.canvasSize.x);
+            Assert.Equal((1.2f, 0.6f), (design.canvasSize.x, design.canvasSize.y));
             Assert.Equal(2, Assert.Single(design.strokes).points.Count);
             Assert.Contains("1: Sawah lor <size=60%>" + design.createdDate, Run(s, "show"));
 
