@@ -193,14 +193,17 @@ namespace BatikVR
         {
             ClearSwatches();
 
-            // Null entries are skipped without a placeholder, so swatch positions shift relative
-            // to motif indices from there on, and the selection highlight and outlines move with
-            // them.
+            // Null entries get no swatch but a null placeholder, so swatch positions keep matching
+            // motif indices for the selection highlight and outlines.
             for (int i = 0; i < motifs.Count; i++)
             {
                 var m = motifs[i];
                 if (m == null)
+                {
+                    _spawned.Add(null);
+                    _outlines.Add(null);
                     continue;
+                }
 
                 GameObject go;
                 if (swatchPrefab != null)
@@ -230,9 +233,11 @@ namespace BatikVR
                 Outline outline = null;
                 if (img != null)
                 {
-                    // The ?? operator bypasses Unity's overloaded null check; it only behaves
-                    // correctly while no destroyed Outline is still attached.
-                    outline = img.GetComponent<Outline>() ?? img.gameObject.AddComponent<Outline>();
+                    // Unity's overloaded null check, so a placeholder or destroyed Outline counts as
+                    // missing (the ?? operator would bypass it).
+                    outline = img.GetComponent<Outline>();
+                    if (outline == null)
+                        outline = img.gameObject.AddComponent<Outline>();
                     outline.effectDistance = new Vector2(4f, 4f);
                     outline.enabled = false;
                 }

@@ -46,6 +46,8 @@ namespace BatikVR
         // Set while the tip's collider is overlapping a valid BatikFabric / container.
         private BatikFabric _currentFabric;
         private WaxContainer _currentContainer;
+        // Time of the physics step that last filled, so overlapping colliders fill once per step.
+        private float _lastFillTime = -1f;
 
         // True between StartStroke/EndStroke calls so we don't spam-end a freshly
         // idle system when the tip briefly leaves and re-enters the cloth.
@@ -185,8 +187,8 @@ namespace BatikVR
         }
 
         /// <summary>
-        /// Fires per physics step for each overlapping collider, so Fill may run several times per
-        /// step; gradual fill scales by deltaTime, instant fill is gated by the container's
+        /// Fires per physics step for each overlapping collider; Fill runs only for the first of them
+        /// in a step. Gradual fill scales by deltaTime, instant fill is gated by the container's
         /// cooldown.
         /// </summary>
         private void OnTriggerStay(Collider other)
@@ -194,8 +196,9 @@ namespace BatikVR
             // Only the wax top-up lives here. Drawing is stroke-based and is
             // driven from Update so wax is consumed per frame while in contact,
             // not once per physics step.
-            if (_currentContainer != null && canting != null)
+            if (_currentContainer != null && canting != null && Time.time != _lastFillTime)
             {
+                _lastFillTime = Time.time;
                 _currentContainer.Fill(canting);
             }
         }
