@@ -6,7 +6,7 @@ using UnityEngine.UI;
 namespace BatikVR
 {
     /// <summary>
-    /// World-space HSV colour picker UI - Task 2.2.4 - sets BatikDrawingSystem.StrokeColor.
+    /// World-space HSV colour picker UI - sets BatikDrawingSystem.StrokeColor.
     ///
     /// Component on a GameObject that contains:
     ///   * the Saturation/Value square image + its thin SVCursor child (a RectTransform),

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace BatikVR
 {
     /// <summary>
-    /// Quit button with a two-step confirmation popup - Task 2.2.7.
+    /// Quit button with a two-step confirmation popup.
     ///
     /// Wire the main "QUIT" button's OnClick to <see cref="RequestQuit"/>. The
     /// confirmation panel (a child GameObject with the message + a YES button

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 namespace BatikVR
 {
     /// <summary>
-    /// Connects the in-VR UI to the drawing/save/load systems - Task 2.2.7.
+    /// Connects the in-VR UI to the drawing/save/load systems.
     ///
     /// Wire these UnityEvents on your world-space canvas:
     ///   * SAVE button        -> <see cref="OnSavePressed"/>

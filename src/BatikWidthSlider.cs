@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace BatikVR
 {
     /// <summary>
-    /// Line-width slider UI - Task 2.2.7 (line width, 2mm – 30mm).
+    /// Line-width slider UI (line width, 2mm – 30mm).
     ///
     /// The slider's OnValueChanged(float) event is hooked to
     /// <see cref="OnSliderChanged"/> on Start. Min/max in world metres match the drawing

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace BatikVR
 {
     /// <summary>
-    /// World-space wax-level readout for the canting tool - Task 2.2.5 feedback.
+    /// World-space wax-level readout for the canting tool.
     ///
     /// Subscribes to <see cref="CantingController.WaxChanged"/> and drives:
     ///   * a Slider (set <c>interactable = false</c> so it's read-only), AND/OR
