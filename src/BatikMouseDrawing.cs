@@ -35,7 +35,7 @@ namespace BatikVR
 
         [Header("Raycast")]
         [Tooltip("Only these layers count as fabric. BatikFabric is layer 8.")]
-        [SerializeField] private LayerMask fabricMask = (LayerMask)(-1);
+        [SerializeField] private LayerMask fabricMask = -1;
         [SerializeField] private float maxDistance = 100f;
         [SerializeField] private float waxConsumptionRate = 5f;
 
